@@ -55,7 +55,7 @@ namespace Updater
                 }
 
                 //获取权限
-                if (!Utility.IsAdministrator())
+                if (!PermissionHelper.IsAdministrator())
                 {
                     using (var process = new Process())
                     {

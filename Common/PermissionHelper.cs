@@ -2,7 +2,7 @@ using System.IO;
 using System.Security.AccessControl;
 using System.Security.Principal;
 
-namespace OrderShell
+namespace Common
 {
     /// <summary>
     /// Helpers for folder ACLs and for checking administrator membership.
