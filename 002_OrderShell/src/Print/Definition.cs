@@ -1,0 +1,10 @@
+namespace OrderShell.Print
+{
+    /// <summary>
+    /// PDF 转图片的清晰度
+    /// </summary>
+    public enum Definition
+    {
+        One = 1, Two = 2, Three = 3, Four = 4, Five = 5, Six = 6, Seven = 7, Eight = 8, Nine = 9, Ten = 10
+    }
+}

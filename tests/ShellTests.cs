@@ -1,0 +1,234 @@
+using CefSharp;
+using Common;
+using OrderShell;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+namespace Tests
+{
+    [Collection("Shell")]
+    public class ShellTests
+    {
+        static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
+
+        /// <summary>子进程：托盘菜单“退出”结束整个程序（Environment.Exit），返回 0；没有结束则返回 1</summary>
+        static int Main(string[] args)
+        {
+            var shell = Shell.Start();
+            shell.Ui(() => shell.Get<ToolStripMenuItem>("notifyMenuExit").PerformClick());
+            return 1;
+        }
+
+        /// <summary>X 窗口名称到窗口的对应（xdotool）</summary>
+        static Dictionary<string, string> Windows()
+        {
+            var windows = new Dictionary<string, string>();
+            foreach (var id in Xdotool("search --onlyvisible --name \"\"").Split('\n').Where(l => l != ""))
+            {
+                windows[Xdotool("getwindowname " + id).Trim()] = id;
+            }
+            return windows;
+        }
+
+        static string Xdotool(string args)
+        {
+            using (var process = Process.Start(new ProcessStartInfo("xdotool", args) { UseShellExecute = false, RedirectStandardOutput = true }))
+            {
+                return process.StandardOutput.ReadToEnd();
+            }
+        }
+
+        static string WaitForWindow(string name, string notId = null)
+        {
+            for (int i = 0; i < 100; i++)
+            {
+                if (Windows().TryGetValue(name, out var id) && id != notId) return id;
+                Thread.Sleep(100);
+            }
+            throw new TimeoutException(name);
+        }
+
+        static void ClickWindow(string name)
+        {
+            Xdotool("mousemove --window " + WaitForWindow(name) + " 5 5 click 1");
+        }
+
+        /// <summary>
+        /// 在复制的输出目录中启动 OrderShell.exe；updateconfig 指向更新服务器替代品（发布的版本与之相同）。
+        /// 返回服务器收到的请求。
+        /// </summary>
+        static List<string> RunShell(string args)
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "shell-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(dir, "publish"));
+            foreach (var file in Directory.GetFiles(Bin)) File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
+            File.WriteAllText(Path.Combine(dir, "publish", "1.0.0.zip"), "");
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            File.WriteAllText(Path.Combine(dir, "updateconfig"),
+                "{\"MainApp\":\"OrderShell.exe\",\"Kills\":[\"OrderShell\"],\"Server\":\"http://127.0.0.1:" + port + "/version\",\"Version\":\"1.0.0\"}");
+            var requests = new List<string>();
+            using (var server = Process.Start(new ProcessStartInfo("mono", "UpdateServer.exe " + port + " publish") { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true }))
+            {
+                server.OutputDataReceived += (s, e) => { lock (requests) requests.Add(e.Data); };
+                server.BeginOutputReadLine();
+                Thread.Sleep(1000);
+                using (var shell = Process.Start(new ProcessStartInfo("mono", "OrderShell.exe " + args) { WorkingDirectory = dir, UseShellExecute = false }))
+                {
+                    try
+                    {
+                        var first = WaitForWindow("与服务器连接失败");
+                        ClickWindow("重新连接");
+                        WaitForWindow("与服务器连接失败", first);
+                        Thread.Sleep(1000);
+                        ClickWindow("退出程序");
+                        Assert.True(shell.WaitForExit(10000));
+                        Assert.Equal(0, shell.ExitCode);
+                    }
+                    finally
+                    {
+                        if (!shell.HasExited) shell.Kill();
+                        server.Kill();
+                    }
+                }
+            }
+            Directory.Delete(dir, true);
+            lock (requests) return requests.ToList();
+        }
+
+        [Fact]
+        public void Start_StartsUpdater_AsksAgainOnReconnect_ExitEnds()
+        {
+            Assert.Contains("GET /version", RunShell(""));
+        }
+
+        [Fact]
+        public void StartFromUpdater_DoesNotStartUpdater()
+        {
+            Assert.DoesNotContain("GET /version", RunShell("Updater"));
+        }
+
+        [Fact]
+        public void Close_CancelKeepsWindow_ExitEndsProgram()
+        {
+            var shell = Shell.Start();
+            shell.Close("取消");
+            Assert.True(shell.Ui(() => shell.Form.Visible));
+            shell.Close("退出程序");
+            Assert.True(shell.Thread.Join(10000));
+            Assert.True(shell.Form.IsDisposed);
+        }
+
+        [Fact]
+        public void Tray_ShowsWindow_StartupFollowsRegistry()
+        {
+            var shell = Shell.Start();
+            var notifyIcon = shell.Get<NotifyIcon>("notifyIcon");
+            var startup = shell.Get<ToolStripMenuItem>("notifyMenuStartup");
+            shell.Close("最小化到托盘");
+            Assert.False(shell.Ui(() => shell.Form.Visible));
+            Assert.True(notifyIcon.Visible);
+            Assert.Equal(Utility.GetStartupStatus(), startup.Checked);
+
+            shell.Ui(() => shell.Get<ToolStripMenuItem>("notifyMenuShow").PerformClick());
+            // 没有窗口管理器时 Xvfb 不会真的最大化，这里只看窗口重新显示在任务栏中
+            Assert.True(shell.Ui(() => shell.Form.Visible && shell.Form.ShowInTaskbar));
+            Assert.False(notifyIcon.Visible);
+
+            shell.Close("最小化到托盘");
+            shell.Ui(() => typeof(MainForm).GetMethod("notifyIcon_MouseDoubleClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Invoke(shell.Form, new object[] { notifyIcon, new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0) }));
+            Assert.True(shell.Ui(() => shell.Form.Visible));
+
+            bool before = startup.Checked;
+            shell.Ui(() => startup.PerformClick());
+            Assert.NotEqual(before, startup.Checked);
+            Assert.Equal(Utility.GetStartupStatus(), startup.Checked);
+            shell.Ui(() => startup.PerformClick());
+            Assert.Equal(before, startup.Checked);
+            Assert.Equal(before, Utility.GetStartupStatus());
+            shell.Close("退出程序");
+        }
+
+        [Fact]
+        public void TrayExit_EndsProgram()
+        {
+            using (var process = Process.Start(new ProcessStartInfo("mono", "Tests.exe") { WorkingDirectory = Bin, UseShellExecute = false }))
+            {
+                Assert.True(process.WaitForExit(30000));
+                Assert.Equal(0, process.ExitCode);
+            }
+        }
+
+        [Fact]
+        public void Browser_F5Reloads_F12OpensDevTools_RightClickShowsNoMenu()
+        {
+            var shell = Shell.Start();
+            var browser = shell.Browser;
+            var loaded = new ManualResetEventSlim();
+            browser.FrameLoadEnd += (s, e) => loaded.Set();
+            Assert.True(shell.Ui(() => browser.KeyboardHandler.OnKeyEvent(browser, Keys.F5)));
+            Assert.True(loaded.Wait(5000));
+
+            shell.Ui(() => browser.KeyboardHandler.OnKeyEvent(browser, Keys.F12));
+            var devTools = shell.Ui(() => Application.OpenForms.Cast<Form>().Single(f => f.Text == "DevTools"));
+            Assert.True(devTools.Visible);
+
+            var menu = new ContextMenuStrip();
+            menu.Items.Add("Reload");
+            browser.MenuHandler.OnBeforeContextMenu(browser, menu);
+            Assert.Empty(menu.Items);
+
+            shell.Close("退出程序");
+            Assert.True(devTools.IsDisposed);
+        }
+    
+        static void AdminAction(string args)
+        {
+            using (var process = Process.Start(new ProcessStartInfo("mono", "AdminAction.exe " + args) { WorkingDirectory = Bin, UseShellExecute = false }))
+            {
+                process.WaitForExit();
+            }
+        }
+
+        [Fact]
+        public void StartupValue_WrittenAndRemovedByAdminAction_ReadForTheRunningExeOnly()
+        {
+            var exe = Path.GetFileName(Application.ExecutablePath);
+            AdminAction("StartUp other.exe /opt/other.exe True");
+            Assert.False(Utility.GetStartupStatus());
+            AdminAction("StartUp " + exe + " " + Application.ExecutablePath + " True");
+            Assert.True(Utility.GetStartupStatus());
+            AdminAction("StartUp " + exe + " " + Application.ExecutablePath + " False");
+            Assert.False(Utility.GetStartupStatus());
+            AdminAction("StartUp other.exe /opt/other.exe False");
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task MessageBoxEx_ButtonsCarryTextsInOrder_DefaultPreselected_ReturnTheirResults()
+        {
+            var texts = new[] { "退出程序", "最小化到托盘", "取消" };
+            var expected = new[] { DialogResult.Yes, DialogResult.No, DialogResult.Cancel };
+            for (int i = 0; i < texts.Length; i++)
+            {
+                var result = System.Threading.Tasks.Task.Run(() => MessageBoxEx.Show("问题", "标题", MessageBoxButtons.YesNoCancel,
+                    MessageBoxIcon.Information, MessageBoxDefaultButton.Button2, texts));
+                var box = Shell.WaitForBox("问题");
+                Assert.Equal(texts, Shell.Buttons(box).Select(b => b.Text));
+                Assert.Equal("最小化到托盘", ((Button)box.AcceptButton).Text);
+                Shell.Click(box, texts[i]);
+                Assert.Equal(expected[i], await result);
+            }
+        }
+    }
+}
