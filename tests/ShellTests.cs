@@ -58,7 +58,10 @@ namespace Tests
 
         static void ClickWindow(string name)
         {
-            Xdotool("mousemove --window " + WaitForWindow(name) + " 5 5 click 1");
+            var id = WaitForWindow(name);
+            // 窗口刚出现时 Mono 可能还没准备好接收点击
+            Thread.Sleep(500);
+            Xdotool("mousemove --window " + id + " 5 5 click 1");
         }
 
         /// <summary>
@@ -90,7 +93,6 @@ namespace Tests
                         var first = WaitForWindow("与服务器连接失败");
                         ClickWindow("重新连接");
                         WaitForWindow("与服务器连接失败", first);
-                        Thread.Sleep(1000);
                         ClickWindow("退出程序");
                         Assert.True(shell.WaitForExit(10000));
                         Assert.Equal(0, shell.ExitCode);
