@@ -16,7 +16,6 @@ using Xunit;
 namespace Tests
 {
     /// <summary>网页的一方：调用 MainForm 注册的 _browser 对象，打印到 CUPS-PDF 打印机 PDF</summary>
-    [Collection("Shell")]
     public class PrintTests : IClassFixture<PrintTests.Page>
     {
         public class Page : IDisposable

@@ -14,7 +14,6 @@ using Xunit;
 
 namespace Tests
 {
-    [Collection("Shell")]
     public class ShellTests
     {
         static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
