@@ -1,4 +1,4 @@
-// 替代品（replacement）：更新服务器。外部的更新服务器无法获得，这里用一个小型 HTTP 服务代替。
+// 替换品（replacement）：更新服务器。外部的更新服务器无法获得，这里用一个小型 HTTP 服务代替。
 // 用法：UpdateServer <端口> <发布目录>
 // 发布目录中的每个 <版本号>.zip 是一个更新包，版本号最大的即为当前发布的版本。
 // GET 任意地址：返回 VersionInfo JSON（Version、PackageName、DownloadUrl）。
