@@ -2,7 +2,6 @@ using Newtonsoft.Json.Linq;
 using OrderShell;
 using OrderShell.Print;
 using System;
-using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -52,16 +51,6 @@ namespace Tests
             return json.ToString();
         }
 
-        static string Run(string file, string args)
-        {
-            using (var process = Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardOutput = true }))
-            {
-                string output = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
-                return output;
-            }
-        }
-
         /// <summary>执行 print，等到 CUPS-PDF 写出新的 PDF，返回其路径</summary>
         static string Printed(Action print)
         {
@@ -72,14 +61,14 @@ namespace Tests
             {
                 Thread.Sleep(100);
                 var added = Directory.GetFiles(PdfFolder).Except(before).ToArray();
-                if (added.Length > 0 && Run("lpstat", "-o PDF").Trim() == "") return added.Single();
+                if (added.Length > 0 && Shell.Run("lpstat", "-o PDF").Trim() == "") return added.Single();
             }
             throw new TimeoutException("no PDF printed");
         }
 
         static int Pages(string pdf)
         {
-            var line = Run("pdfinfo", "\"" + pdf + "\"").Split('\n').First(l => l.StartsWith("Pages:"));
+            var line = Shell.Run("pdfinfo", "\"" + pdf + "\"").Split('\n').First(l => l.StartsWith("Pages:"));
             return int.Parse(line.Substring(6).Trim());
         }
 
@@ -130,7 +119,7 @@ namespace Tests
         {
             var pdf = Printed(() => _browser.PrintInvoice(Template, Data(3), "PDF", 1));
             Assert.Equal(1, Pages(pdf));
-            var text = Run("pdftotext", "\"" + pdf + "\" -");
+            var text = Shell.Run("pdftotext", "\"" + pdf + "\" -");
             // Mono 打印时文字位置按 100/72 放大（线条不变），右侧几列的文字落在纸外
             foreach (var expected in new[] { "销售单 XS0001", "Apple", "Cherry", "合计" }) Assert.Contains(expected, text);
             Assert.Equal(3, Pages(Printed(() => _browser.PrintInvoice(Template, Data(50), "PDF", 1))));
@@ -168,7 +157,7 @@ namespace Tests
             // 源文件每页整页涂黑。每英寸 10 像素：A4 纸宽 83，默认页边距 1 英寸（10 像素），按比例缩放后
             // 黑色恰好占满页边距以内的宽度（10..73），高度按比例到 99 为止
             var prefix = Path.Combine(Path.GetTempPath(), "printed-" + Guid.NewGuid().ToString("N"));
-            Run("pdftoppm", "-r 10 -f 1 -l 1 -png \"" + pdf + "\" " + prefix);
+            Shell.Run("pdftoppm", "-r 10 -f 1 -l 1 -png \"" + pdf + "\" " + prefix);
             var png = Directory.GetFiles(Path.GetTempPath(), Path.GetFileName(prefix) + "*.png").Single();
             using (var page = new Bitmap(png))
             {
@@ -229,11 +218,11 @@ namespace Tests
             // 打印机 Busy 连到一个只接受连接、从不读数据的端口，作业一直处于正在打印
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            Run("lpadmin", "-p Busy -E -v socket://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
+            Shell.Run("lpadmin", "-p Busy -E -v socket://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
             try
             {
                 File.WriteAllBytes(Path.Combine(Path.GetTempPath(), "busy.bin"), new byte[4 << 20]);
-                Run("lp", "-d Busy -o raw " + Path.Combine(Path.GetTempPath(), "busy.bin"));
+                Shell.Run("lp", "-d Busy -o raw " + Path.Combine(Path.GetTempPath(), "busy.bin"));
                 for (int i = 0; i < 100 && _browser.GetPrinterStatus("Busy") != "Printing"; i++) Thread.Sleep(100);
                 Assert.Equal("Busy", _browser.GetSuitablePrinter(new[] { "nope", "Busy" }));
                 Assert.Equal("PDF", _browser.GetSuitablePrinter(new[] { "Busy", "PDF" }));
@@ -241,7 +230,7 @@ namespace Tests
             }
             finally
             {
-                Run("lpadmin", "-x Busy");
+                Shell.Run("lpadmin", "-x Busy");
                 listener.Stop();
             }
         }

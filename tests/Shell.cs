@@ -1,6 +1,7 @@
 using CefSharp.WinForms;
 using OrderShell;
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -86,6 +87,17 @@ namespace Tests
         {
             box.Invoke(new Action(() => Buttons(box).First(b => b.Text == text).PerformClick()));
             for (int i = 0; i < 100 && !box.IsDisposed; i++) Thread.Sleep(50);
+        }
+
+        /// <summary>运行命令，等它结束，返回标准输出</summary>
+        public static string Run(string file, string args, string dir = null)
+        {
+            using (var process = Process.Start(new ProcessStartInfo(file, args) { WorkingDirectory = dir ?? "", UseShellExecute = false, RedirectStandardOutput = true }))
+            {
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return output;
+            }
         }
 
         /// <summary>关闭窗口，在“您确定要退出程序吗？”中点 answer</summary>

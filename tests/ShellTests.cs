@@ -39,10 +39,7 @@ namespace Tests
 
         static string Xdotool(string args)
         {
-            using (var process = Process.Start(new ProcessStartInfo("xdotool", args) { UseShellExecute = false, RedirectStandardOutput = true }))
-            {
-                return process.StandardOutput.ReadToEnd();
-            }
+            return Shell.Run("xdotool", args);
         }
 
         static string WaitForWindow(string name, string notId = null)
@@ -196,10 +193,7 @@ namespace Tests
     
         static void AdminAction(string args)
         {
-            using (var process = Process.Start(new ProcessStartInfo("mono", "AdminAction.exe " + args) { WorkingDirectory = Bin, UseShellExecute = false }))
-            {
-                process.WaitForExit();
-            }
+            Shell.Run("mono", "AdminAction.exe " + args, Bin);
         }
 
         [Fact]
