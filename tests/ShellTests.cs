@@ -6,8 +6,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -62,26 +60,17 @@ namespace Tests
 
         /// <summary>
         /// 在复制的输出目录中启动 OrderShell.exe；updateconfig 指向更新服务器替代品（发布的版本与之相同）。
-        /// 返回服务器收到的请求。
+        /// 返回服务器收到的请求的记录。
         /// </summary>
-        static List<string> RunShell(string args)
+        static string RunShell(string args)
         {
             var dir = Path.Combine(Path.GetTempPath(), "shell-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(dir, "publish"));
             foreach (var file in Directory.GetFiles(Bin)) File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
             File.WriteAllText(Path.Combine(dir, "publish", "1.0.0.zip"), "");
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            File.WriteAllText(Path.Combine(dir, "updateconfig"),
-                "{\"MainApp\":\"OrderShell.exe\",\"Kills\":[\"OrderShell\"],\"Server\":\"http://127.0.0.1:" + port + "/version\",\"Version\":\"1.0.0\"}");
-            var requests = new List<string>();
-            using (var server = Process.Start(new ProcessStartInfo("mono", "UpdateServer.exe " + port + " publish") { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true }))
+            string requests;
+            using (var server = UpdaterTests.StartUpdateServer(Path.Combine(dir, "publish"), dir, "OrderShell.exe", "OrderShell"))
             {
-                server.OutputDataReceived += (s, e) => { lock (requests) requests.Add(e.Data); };
-                server.BeginOutputReadLine();
-                Thread.Sleep(1000);
                 using (var shell = Process.Start(new ProcessStartInfo("mono", "OrderShell.exe " + args) { WorkingDirectory = dir, UseShellExecute = false }))
                 {
                     try
@@ -99,9 +88,10 @@ namespace Tests
                         server.Kill();
                     }
                 }
+                requests = server.StandardOutput.ReadToEnd();
             }
             Directory.Delete(dir, true);
-            lock (requests) return requests.ToList();
+            return requests;
         }
 
         [Fact]

@@ -44,7 +44,7 @@ namespace Tests
             return process;
         }
 
-        /// <summary>启动更新服务器替代品，发布 version 版本的更新包，并写入指向它的 updateconfig</summary>
+        /// <summary>发布 version 版本的更新包，启动更新服务器并写入指向它的 updateconfig</summary>
         void Publish(string version, bool damaged = false)
         {
             var zip = Path.Combine(_publish, version + ".zip");
@@ -60,15 +60,22 @@ namespace Tests
                 File.WriteAllText(Path.Combine(package, "sub", "b.txt"), "added");
                 ZipFile.CreateFromDirectory(package, zip);
             }
+            _server = StartUpdateServer(_publish, _app, "main.sh", "updater-test-app");
+        }
+
+        /// <summary>在空闲端口上启动更新服务器替换品，发布 publish 中的更新包，并在 app 中写入指向它的 updateconfig（版本 1.0.0）</summary>
+        internal static Process StartUpdateServer(string publish, string app, string mainApp, string kill)
+        {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            _server = Process.Start(new ProcessStartInfo("mono", string.Format("\"{0}\" {1} \"{2}\"", Path.Combine(Bin, "UpdateServer.exe"), port, _publish))
+            var server = Process.Start(new ProcessStartInfo("mono", string.Format("\"{0}\" {1} \"{2}\"", Path.Combine(Bin, "UpdateServer.exe"), port, publish))
             { UseShellExecute = false, RedirectStandardOutput = true });
-            _server.StandardOutput.ReadLine();
-            File.WriteAllText(Path.Combine(_app, "updateconfig"),
-                "{\"MainApp\":\"main.sh\",\"Kills\":[\"updater-test-app\"],\"Server\":\"http://127.0.0.1:" + port + "/version\",\"Version\":\"1.0.0\"}");
+            server.StandardOutput.ReadLine();
+            File.WriteAllText(Path.Combine(app, "updateconfig"),
+                "{\"MainApp\":\"" + mainApp + "\",\"Kills\":[\"" + kill + "\"],\"Server\":\"http://127.0.0.1:" + port + "/version\",\"Version\":\"1.0.0\"}");
+            return server;
         }
 
         string Read(params string[] path)
