@@ -16,10 +16,12 @@ namespace Tests
     {
         static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
 
-        /// <summary>子进程：托盘菜单“退出”结束整个程序（Environment.Exit），返回 0；没有结束则返回 1</summary>
+        /// <summary>子进程：托盘菜单“退出”结束整个程序（Environment.Exit），返回 0；没有结束则返回 1。
+        /// 参数 StartUp：先点托盘菜单“开机启动”</summary>
         static int Main(string[] args)
         {
             var shell = Shell.Start();
+            if (args.Length > 0) shell.Ui(() => shell.Get<ToolStripMenuItem>("notifyMenuStartup").PerformClick());
             shell.Ui(() => shell.Get<ToolStripMenuItem>("notifyMenuExit").PerformClick());
             return 1;
         }
@@ -58,15 +60,23 @@ namespace Tests
             Xdotool("mousemove --window " + id + " 5 5 click 1");
         }
 
+        /// <summary>输出目录中文件的副本，在临时目录下以 prefix 开头的新目录中</summary>
+        static string CopyOfBin(string prefix)
+        {
+            var dir = Path.Combine(Path.GetTempPath(), prefix + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            foreach (var file in Directory.GetFiles(Bin)) File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
+            return dir;
+        }
+
         /// <summary>
         /// 在复制的输出目录中启动 OrderShell.exe；updateconfig 指向更新服务器替代品（发布的版本与之相同）。
         /// 返回服务器收到的请求的记录。
         /// </summary>
         static string RunShell(string args)
         {
-            var dir = Path.Combine(Path.GetTempPath(), "shell-" + Guid.NewGuid().ToString("N"));
+            var dir = CopyOfBin("shell-");
             Directory.CreateDirectory(Path.Combine(dir, "publish"));
-            foreach (var file in Directory.GetFiles(Bin)) File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
             File.WriteAllText(Path.Combine(dir, "publish", "1.0.0.zip"), "");
             string requests;
             using (var server = UpdaterTests.StartUpdateServer(Path.Combine(dir, "publish"), dir, "OrderShell.exe", "OrderShell"))
@@ -146,6 +156,25 @@ namespace Tests
             Assert.Equal(before, startup.Checked);
             Assert.Equal(before, Utility.GetStartupStatus());
             shell.Close("退出程序");
+
+            // 程序目录的路径含空格时，写入的是完整的路径
+            var dir = CopyOfBin("order shell ");
+            try
+            {
+                using (var process = Process.Start(new ProcessStartInfo("mono", "Tests.exe StartUp") { WorkingDirectory = dir, UseShellExecute = false }))
+                {
+                    Assert.True(process.WaitForExit(30000));
+                }
+                using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run"))
+                {
+                    Assert.Equal(Path.Combine(dir, "Tests.exe"), key.GetValue("Tests.exe"));
+                }
+            }
+            finally
+            {
+                AdminAction("StartUp Tests.exe - False");
+                Directory.Delete(dir, true);
+            }
         }
 
         [Fact]

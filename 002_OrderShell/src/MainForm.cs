@@ -273,7 +273,7 @@ namespace OrderShell
                 // The helper receives the desired new state, which is the opposite of the current
                 // check mark.
                 var status = !notifyMenuStartup.Checked;
-                proc.StartInfo.Arguments = string.Format("StartUp {0} {1} {2}", filename, path, status);
+                proc.StartInfo.Arguments = string.Format("StartUp \"{0}\" \"{1}\" {2}", filename, path, status);
                 proc.Start();
                 // This blocks the UI thread until the helper exits, so the status read below sees
                 // the helper's result.
