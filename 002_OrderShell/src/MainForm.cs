@@ -132,8 +132,9 @@ namespace OrderShell
                             float yDpi = graphics.DpiY;
                             float zoomLevel = 1;
                             // Only these five exact DPI values map to a zoom. Any other value
-                            // keeps 1 and no zoom is set. For example, 144 dpi gives 1.5, which is
-                            // passed to SetZoomLevel unchanged.
+                            // keeps 1 and no zoom is set. SetZoomLevel takes a level, not a scale:
+                            // each level zooms by 1.2 and 0 is 100%, so 144 dpi's 1.5 is passed as
+                            // log base 1.2 of 1.5.
                             switch (xDpi)
                             {
                                 case 96F:
@@ -154,7 +155,7 @@ namespace OrderShell
                             }
                             if (zoomLevel > 1)
                             {
-                                _browser.GetBrowserHost().SetZoomLevel(zoomLevel);
+                                _browser.GetBrowserHost().SetZoomLevel(Math.Log(zoomLevel, 1.2));
                             }
                         }
                         this.Activate();
