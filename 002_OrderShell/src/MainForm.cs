@@ -54,12 +54,12 @@ namespace OrderShell
             settings.CefCommandLineArgs.Add("disable-application-cache", "1");
             settings.CefCommandLineArgs.Add("disable-gpu", "1");
             // CefSharp allows Cef.Initialize only once per process, so every CefSettings value
-            // must be set above this call.
+            // must be set above this call, and so must high-DPI support and subprocess auto-exit.
+            Cef.EnableHighDPISupport();
+            CefSharpSettings.SubprocessExitIfParentProcessClosed = true;//父进程退出后自动关闭
             Cef.Initialize(settings, false, browserProcessHandler: null);
 
-            Cef.EnableHighDPISupport();
             CefSharpSettings.LegacyJavascriptBindingEnabled = true;//Legacy绑定
-            CefSharpSettings.SubprocessExitIfParentProcessClosed = true;//父进程退出后自动关闭
             var browserSettings = new BrowserSettings();
             browserSettings.FileAccessFromFileUrls = CefState.Disabled;
             browserSettings.UniversalAccessFromFileUrls = CefState.Disabled;
