@@ -97,11 +97,12 @@ namespace OrderShell.Print
                 memory = new MemoryStream(bytes);
                 return Image.FromStream(memory);
             }
-            finally
+            catch
             {
-                // The stream is disposed as soon as the method returns, though GDI+ expects the
-                // stream behind an image from FromStream to stay open while the image is used.
+                // GDI+ expects the stream behind an image from FromStream to stay open while the
+                // image is used, so the stream is disposed only when no image is made.
                 memory?.Dispose();
+                throw;
             }
         }
 
