@@ -36,7 +36,10 @@ namespace OrderShell.Print
             Image footerImage = notbody2.Render(InvoiceHelper.PreviewBackgroundColor);
 
             var body = new Body(doc.SelectSingleNode("/printer/body"), _jsonData["body"] as JObject, size, margin, headerImage, footerImage);
-            return body.Render(InvoiceHelper.PreviewBackgroundColor);
+            var pages = body.Render(InvoiceHelper.PreviewBackgroundColor);
+            headerImage.Dispose();
+            footerImage.Dispose();
+            return pages;
         }
         public class NotBody
         {
@@ -139,6 +142,7 @@ namespace OrderShell.Print
                         }
                     }
                 }
+                g.Dispose();
                 return bitmap;
             }
 
@@ -167,16 +171,20 @@ namespace OrderShell.Print
                         // without splitting it on '|'.
                         if (!string.IsNullOrWhiteSpace(qrCode))
                         {
-                            Image qrImage = Qr.TextToImage(_data[kv] == null ? qrCode : string.Format(qrCode, _data[kv].ToString()), 3);
-                            g.DrawString(txt, font, brush, Convert.ToSingle(locationStr[0]) + 7, Convert.ToSingle(locationStr[1]));
-                            g.DrawImage(qrImage, Convert.ToSingle(locationStr[0]), Convert.ToSingle(locationStr[1]) + 20);
+                            using (Image qrImage = Qr.TextToImage(_data[kv] == null ? qrCode : string.Format(qrCode, _data[kv].ToString()), 3))
+                            {
+                                g.DrawString(txt, font, brush, Convert.ToSingle(locationStr[0]) + 7, Convert.ToSingle(locationStr[1]));
+                                g.DrawImage(qrImage, Convert.ToSingle(locationStr[0]), Convert.ToSingle(locationStr[1]) + 20);
+                            }
                         }
                         else if (!string.IsNullOrWhiteSpace(image))
                         {
-                            Image img = Image.FromFile(image);
-                            g.DrawString(txt, font, brush, Convert.ToSingle(locationStr[0]) + 7, Convert.ToSingle(locationStr[1]));
-                            // Images are always scaled to 70 by 70 pixels.
-                            g.DrawImage(img, Convert.ToSingle(locationStr[0]), Convert.ToSingle(locationStr[1]) + 20, 70, 70);
+                            using (Image img = Image.FromFile(image))
+                            {
+                                g.DrawString(txt, font, brush, Convert.ToSingle(locationStr[0]) + 7, Convert.ToSingle(locationStr[1]));
+                                // Images are always scaled to 70 by 70 pixels.
+                                g.DrawImage(img, Convert.ToSingle(locationStr[0]), Convert.ToSingle(locationStr[1]) + 20, 70, 70);
+                            }
                         }
                         else
                         {
@@ -407,9 +415,14 @@ namespace OrderShell.Print
                     // The page content is drawn on a bitmap the size of the printable area and
                     // then copied at the left and top margin offsets onto a full-size sheet. This
                     // way every drawing coordinate above stays relative to the margins.
+                    g.Dispose();
                     var itemBitmap = new Bitmap(_sizeX, _sizeY);
-                    InvoiceHelper.GetGraphics(itemBitmap, bgColor).DrawImage(bitmap, new Rectangle(_marginLeft, _marginTop, bitmap.Width, bitmap.Height),
+                    using (Graphics itemGraphics = InvoiceHelper.GetGraphics(itemBitmap, bgColor))
+                    {
+                        itemGraphics.DrawImage(bitmap, new Rectangle(_marginLeft, _marginTop, bitmap.Width, bitmap.Height),
                             new Rectangle(0, 0, bitmap.Width, bitmap.Height), GraphicsUnit.Pixel);
+                    }
+                    bitmap.Dispose();
                     imageList.Add(itemBitmap);
                     page++;
                 } while (PageInfo.TotalPages > page - 1);

@@ -174,16 +174,20 @@ namespace OrderShell.Print
                         // QR and image fields ignore the locationX and locationY offsets and are
                         // drawn at absolute page coordinates. The image sits 20 units below the
                         // caption, which is indented by 7.
-                        Image image = Qr.TextToImage(_data[name] == null ? qrText : string.Format(qrText, _data[name].ToString()), 3);
-                        g.DrawString(text, font, brush, Convert.ToSingle(local[0]) + 7, Convert.ToSingle(local[1]));
-                        g.DrawImage(image, Convert.ToSingle(local[0]), Convert.ToSingle(local[1]) + 20);
+                        using (Image image = Qr.TextToImage(_data[name] == null ? qrText : string.Format(qrText, _data[name].ToString()), 3))
+                        {
+                            g.DrawString(text, font, brush, Convert.ToSingle(local[0]) + 7, Convert.ToSingle(local[1]));
+                            g.DrawImage(image, Convert.ToSingle(local[0]), Convert.ToSingle(local[1]) + 20);
+                        }
                     }
                     else if (!string.IsNullOrWhiteSpace(imagePath))
                     {
-                        Image image = Image.FromFile(imagePath);
-                        g.DrawString(text, font, brush, Convert.ToSingle(local[0]) + 7, Convert.ToSingle(local[1]));
-                        // File images are always scaled to 70 by 70.
-                        g.DrawImage(image, Convert.ToSingle(local[0]), Convert.ToSingle(local[1]) + 20, 70, 70);
+                        using (Image image = Image.FromFile(imagePath))
+                        {
+                            g.DrawString(text, font, brush, Convert.ToSingle(local[0]) + 7, Convert.ToSingle(local[1]));
+                            // File images are always scaled to 70 by 70.
+                            g.DrawImage(image, Convert.ToSingle(local[0]), Convert.ToSingle(local[1]) + 20, 70, 70);
+                        }
                     }
                     else
                     {
