@@ -84,18 +84,24 @@ namespace Common
             bool hasRight = false;
             try
             {
-                // Explicit and inherited rules are both checked, and any rule counts whatever its
-                // identity or Allow/Deny type.
-                foreach (FileSystemAccessRule rule in Directory.GetAccessControl(dirPath).GetAccessRules(true, true, typeof(NTAccount)))
+                WindowsIdentity identity = WindowsIdentity.GetCurrent();
+                FileSystemRights granted = 0;
+                // Explicit and inherited rules are both checked, in the folder's order, as Windows
+                // does. Only rules for the current user or one of their groups count, and not those
+                // for the folder's contents only; a Deny rule refuses a right not granted before it.
+                foreach (FileSystemAccessRule rule in Directory.GetAccessControl(dirPath).GetAccessRules(true, true, typeof(SecurityIdentifier)))
                 {
-                    // A match needs only one shared bit. For example, asking for FullControl
-                    // matches a rule that grants only Read.
-                    if ((rule.FileSystemRights & accessType) > 0)
-                    {
-                        hasRight = true;
+                    if (!rule.IdentityReference.Equals(identity.User) && !identity.Groups.Contains(rule.IdentityReference)
+                        || (rule.PropagationFlags & PropagationFlags.InheritOnly) != 0)
+                        continue;
+                    if (rule.AccessControlType == AccessControlType.Deny && (rule.FileSystemRights & accessType & ~granted) != 0)
                         break;
-                    }
+                    if (rule.AccessControlType == AccessControlType.Allow)
+                        granted |= rule.FileSystemRights;
                 }
+                // Every requested right must be granted. For example, asking for FullControl does
+                // not match a rule that grants only Read.
+                hasRight = (granted & accessType) == accessType;
             }
             catch
             {
