@@ -28,12 +28,12 @@ namespace OrderShell.Print
 
             // The header and footer are rendered first, because the body needs their bitmaps to
             // place them on the first and last pages.
-            var notbody1 = new NotBody(doc.SelectSingleNode("/printer/header"), _jsonData["header"] as JObject, size, margin);
-            Image headerImage = notbody1.Render(InvoiceHelper.PreviewBackgroundColor);
+            var header = new NotBody(doc.SelectSingleNode("/printer/header"), _jsonData["header"] as JObject, size, margin);
+            Image headerImage = header.Render(InvoiceHelper.PreviewBackgroundColor);
 
 
-            var notbody2 = new NotBody(doc.SelectSingleNode("/printer/footer"), _jsonData["footer"] as JObject, size, margin);
-            Image footerImage = notbody2.Render(InvoiceHelper.PreviewBackgroundColor);
+            var footer = new NotBody(doc.SelectSingleNode("/printer/footer"), _jsonData["footer"] as JObject, size, margin);
+            Image footerImage = footer.Render(InvoiceHelper.PreviewBackgroundColor);
 
             var body = new Body(doc.SelectSingleNode("/printer/body"), _jsonData["body"] as JObject, size, margin, headerImage, footerImage);
             var pages = body.Render(InvoiceHelper.PreviewBackgroundColor);
@@ -58,9 +58,7 @@ namespace OrderShell.Print
             {
                 // The section height comes from the template, and its width is the page width
                 // minus the left and right margins.
-                var e = _xmlNode.SelectSingleNode("height").InnerText;
-
-                Bitmap bitmap = new Bitmap(_gSize.Width, Convert.ToInt32(e));
+                Bitmap bitmap = new Bitmap(_gSize.Width, Convert.ToInt32(_xmlNode.SelectSingleNode("height").InnerText));
 
                 var g = InvoiceHelper.GetGraphics(bitmap, bgColor);
 
@@ -75,24 +73,24 @@ namespace OrderShell.Print
                 {
                     // Rectangle and line values are four coordinates followed by the pen width as
                     // the fifth value.
-                    var rStr = rectangle.InnerText.Split(',');
+                    var values = rectangle.InnerText.Split(',');
                     using (Brush brush = new SolidBrush(InvoiceHelper.BrushColor))
                     {
-                        using (Pen pen = new Pen(brush, Convert.ToSingle(rStr[4])))
+                        using (Pen pen = new Pen(brush, Convert.ToSingle(values[4])))
                         {
-                            g.DrawRectangle(pen, Convert.ToSingle(rStr[0]), Convert.ToSingle(rStr[1]), Convert.ToSingle(rStr[2]), Convert.ToSingle(rStr[3]));
+                            g.DrawRectangle(pen, Convert.ToSingle(values[0]), Convert.ToSingle(values[1]), Convert.ToSingle(values[2]), Convert.ToSingle(values[3]));
                         }
                     }
                 }
 
                 foreach (XmlNode line in _xmlNode.SelectNodes("lines/line"))
                 {
-                    var lstr = line.InnerText.Split(',');
+                    var values = line.InnerText.Split(',');
                     using (Brush brush = new SolidBrush(InvoiceHelper.BrushColor))
                     {
-                        using (Pen pen = new Pen(brush, Convert.ToSingle(lstr[4])))
+                        using (Pen pen = new Pen(brush, Convert.ToSingle(values[4])))
                         {
-                            g.DrawLine(pen, Convert.ToSingle(lstr[0]), Convert.ToSingle(lstr[1]), Convert.ToSingle(lstr[2]), Convert.ToSingle(lstr[3]));
+                            g.DrawLine(pen, Convert.ToSingle(values[0]), Convert.ToSingle(values[1]), Convert.ToSingle(values[2]), Convert.ToSingle(values[3]));
                         }
                     }
                 }
@@ -101,32 +99,32 @@ namespace OrderShell.Print
                 {
                     // The rectangle values are x, y, width, height and border width, in that
                     // order.
-                    var lstr = logo.SelectSingleNode("rectangle").InnerText.Split(',');
+                    var rect = logo.SelectSingleNode("rectangle").InnerText.Split(',');
 
-                    int x = Convert.ToInt32(lstr[0]);
-                    int y = Convert.ToInt32(lstr[1]);
-                    int width = Convert.ToInt32(lstr[2]);
-                    int height = Convert.ToInt32(lstr[3]);
-                    int sizex = Convert.ToInt32(lstr[4]);
+                    int x = Convert.ToInt32(rect[0]);
+                    int y = Convert.ToInt32(rect[1]);
+                    int width = Convert.ToInt32(rect[2]);
+                    int height = Convert.ToInt32(rect[3]);
+                    int borderWidth = Convert.ToInt32(rect[4]);
 
                     var textNode = logo.SelectSingleNode("*[text]");
 
-                    string kv = textNode.Name;
+                    string name = textNode.Name;
                     string size = textNode.SelectSingleNode("fontsize").InnerText;
                     string bold = textNode.SelectSingleNode("fontbold")?.InnerText;
-                    string Text = textNode.SelectSingleNode("text").InnerText;
+                    string value = textNode.SelectSingleNode("text").InnerText;
                     string fontFamily = logo.SelectSingleNode("fontFamily")?.InnerText;
 
                     // The template text is a format string. When the data has a value for this
                     // node's name, that value is split on '|', and each part fills {0}, {1} and so
                     // on. Without a value, the text is drawn as written.
-                    var str = (_data[kv] == null ? Text : string.Format(Text, _data[kv].ToString().Split('|')));
+                    var str = (_data[name] == null ? value : string.Format(value, _data[name].ToString().Split('|')));
 
                     using (Brush brush = new SolidBrush(InvoiceHelper.BrushColor))
                     {
                         using (Font font = new Font(fontFamily ?? InvoiceHelper.FontFamily, Convert.ToSingle(size), (bold == null || bold == "false") ? FontStyle.Regular : FontStyle.Bold))
                         {
-                            using (Pen pen = new Pen(brush, sizex))
+                            using (Pen pen = new Pen(brush, borderWidth))
                             {
                                 g.DrawRectangle(pen, x, y, width, height);
 
@@ -148,16 +146,16 @@ namespace OrderShell.Print
 
             private void DrawNode(XmlNode xmlNode, Graphics g)
             {
-                var kv = xmlNode.Name;
+                var name = xmlNode.Name;
                 var locationStr = xmlNode.SelectSingleNode("location").InnerText.Split(',');
                 var size = xmlNode.SelectSingleNode("fontsize").InnerText;
                 var bold = xmlNode.SelectSingleNode("fontbold")?.InnerText;
-                var Text = xmlNode.SelectSingleNode("text").InnerText;
+                var value = xmlNode.SelectSingleNode("text").InnerText;
                 var fontFamily = xmlNode.SelectSingleNode("fontFamily")?.InnerText;
                 var qrCode = xmlNode.SelectSingleNode("qr")?.InnerText;
                 var image = xmlNode.SelectSingleNode("image")?.InnerText;
 
-                var txt = (_data[kv] == null ? Text : string.Format(Text, _data[kv].ToString().Split('|')));
+                var txt = (_data[name] == null ? value : string.Format(value, _data[name].ToString().Split('|')));
 
                 // The font is bold only when fontbold is present and has a value other than
                 // "false".
@@ -171,7 +169,7 @@ namespace OrderShell.Print
                         // without splitting it on '|'.
                         if (!string.IsNullOrWhiteSpace(qrCode))
                         {
-                            using (Image qrImage = Qr.TextToImage(_data[kv] == null ? qrCode : string.Format(qrCode, _data[kv].ToString()), 3))
+                            using (Image qrImage = Qr.TextToImage(_data[name] == null ? qrCode : string.Format(qrCode, _data[name].ToString()), 3))
                             {
                                 g.DrawString(txt, font, brush, Convert.ToSingle(locationStr[0]) + 7, Convert.ToSingle(locationStr[1]));
                                 g.DrawImage(qrImage, Convert.ToSingle(locationStr[0]), Convert.ToSingle(locationStr[1]) + 20);
@@ -292,12 +290,12 @@ namespace OrderShell.Print
 
                         if (PageInfo.TotalPages == 1)
                         {
-                            var dataPage = 0;
+                            var offsetY = 0;
                             for (int i = 0; i < _data.Count; i++)
                             {
                                 var strs = _data[i].Select(t => ((JProperty)t).Value.ToString()).ToList();
-                                this.DrawRow(g, strs, ColsSetting, x, y + dataPage, _lineheight, _fontsize);
-                                dataPage += _lineheight;
+                                this.DrawRow(g, strs, ColsSetting, x, y + offsetY, _lineheight, _fontsize);
+                                offsetY += _lineheight;
                             }
 
                             // Blank rows pad a single-page invoice up to _pagelinemin rows, so the
@@ -308,21 +306,21 @@ namespace OrderShell.Print
                             var emptyStrs = Enumerable.Repeat("", ColsSetting.Count).ToList();
                             for (int i = 0; i < len; i++)
                             {
-                                this.DrawRow(g, emptyStrs, ColsSetting, x, y + dataPage, _lineheight, _fontsize);
-                                dataPage += _lineheight;
+                                this.DrawRow(g, emptyStrs, ColsSetting, x, y + offsetY, _lineheight, _fontsize);
+                                offsetY += _lineheight;
                             }
 
-                            this.DrawRow(g, _sum, SumSetting, x, y + dataPage, _lineheight, _fontsize, true);
-                            dataPage += _lineheight;
+                            this.DrawRow(g, _sum, SumSetting, x, y + offsetY, _lineheight, _fontsize, true);
+                            offsetY += _lineheight;
                             // The footer is drawn 2 pixels below the sum row, and only on the last
                             // page.
                             g.DrawImage(_footerImage,
-                            new Rectangle(0, y + dataPage + 2, _width, _footerImage.Height),
+                            new Rectangle(0, y + offsetY + 2, _width, _footerImage.Height),
                             new Rectangle(0, 0, _footerImage.Width, _footerImage.Height), GraphicsUnit.Pixel);
                         }
                         else
                         {
-                            var dataPage = 0;
+                            var offsetY = 0;
                             var i = _pagelinestart;
 
                             var pi = PageInfo;
@@ -330,15 +328,15 @@ namespace OrderShell.Print
                             // because the last page starts one index earlier. If the first page is
                             // the one before the last, the borrowed row is the one just before
                             // _pagelinestart.
-                            var v = (page == pi.TotalPages - 1 && pi.IsNeedBorrow) ? --i : i;
-                            for (int j = 0; j < v; j++)
+                            var lastIndex = (page == pi.TotalPages - 1 && pi.IsNeedBorrow) ? --i : i;
+                            for (int j = 0; j < lastIndex; j++)
                             {
                                 var strs = _data[j].Select(t => ((JProperty)t).Value.ToString()).ToList();
-                                this.DrawRow(g, strs, ColsSetting, x, y + dataPage, _lineheight, _fontsize);
-                                dataPage += _lineheight;
+                                this.DrawRow(g, strs, ColsSetting, x, y + offsetY, _lineheight, _fontsize);
+                                offsetY += _lineheight;
                             }
 
-                            DrawPage(g, _xmlNode.SelectSingleNode("pagebottom"), x, y + dataPage, _width, page, PageInfo.TotalPages);
+                            DrawPage(g, _xmlNode.SelectSingleNode("pagebottom"), x, y + offsetY, _width, page, PageInfo.TotalPages);
                         }
                     }
                     else
@@ -358,32 +356,32 @@ namespace OrderShell.Print
                             // _pagelinemax rows. A borrow steps back one row so the last page is
                             // never empty.
                             int k = _pagelinestart + (page - 2) * _pagelinemax;
-                            var v = pi.IsNeedBorrow ? --k : k;
+                            var firstIndex = pi.IsNeedBorrow ? --k : k;
 
                             var count = _data.Count;
-                            var dataPage = 0;
-                            for (int i = v; i < count; i++)
+                            var offsetY = 0;
+                            for (int i = firstIndex; i < count; i++)
                             {
                                 var strs = _data[i].Select(t => ((JProperty)t).Value.ToString()).ToList();
-                                this.DrawRow(g, strs, ColsSetting, x, y + dataPage, _lineheight, _fontsize);
-                                dataPage += _lineheight;
+                                this.DrawRow(g, strs, ColsSetting, x, y + offsetY, _lineheight, _fontsize);
+                                offsetY += _lineheight;
                             }
 
                             // Blank rows keep the sum row and footer at a fixed height on the last
                             // page. For example, _pagelineend 23 with 7 data rows gives 16 blank
                             // rows. A negative count draws nothing.
-                            var len = _pagelineend - (count - v);
+                            var len = _pagelineend - (count - firstIndex);
                             var emptyStrs = Enumerable.Repeat("", ColsSetting.Count).ToList();
                             for (int i = 0; i < len; i++)
                             {
-                                this.DrawRow(g, emptyStrs, ColsSetting, x, y + dataPage, _lineheight, _fontsize);
-                                dataPage += _lineheight;
+                                this.DrawRow(g, emptyStrs, ColsSetting, x, y + offsetY, _lineheight, _fontsize);
+                                offsetY += _lineheight;
                             }
 
-                            this.DrawRow(g, _sum, SumSetting, x, y + dataPage, _lineheight, _fontsize, true);
-                            dataPage += _lineheight;
+                            this.DrawRow(g, _sum, SumSetting, x, y + offsetY, _lineheight, _fontsize, true);
+                            offsetY += _lineheight;
                             g.DrawImage(_footerImage,
-                            new Rectangle(0, y + dataPage + 2, _width, _footerImage.Height),
+                            new Rectangle(0, y + offsetY + 2, _width, _footerImage.Height),
                             new Rectangle(0, 0, _footerImage.Width, _footerImage.Height), GraphicsUnit.Pixel);
                         }
                         else
@@ -399,16 +397,16 @@ namespace OrderShell.Print
                             int i = _pagelinestart + (page - 2) * _pagelinemax;
                             int j = i + _pagelinemax;
 
-                            var v = (page == pi.TotalPages - 1 && pi.IsNeedBorrow) ? --j : j;
+                            var lastIndex = (page == pi.TotalPages - 1 && pi.IsNeedBorrow) ? --j : j;
 
-                            var dataPage = 0;
-                            for (int k = i; k < v; k++)
+                            var offsetY = 0;
+                            for (int k = i; k < lastIndex; k++)
                             {
                                 var strs = _data[k].Select(t => ((JProperty)t).Value.ToString()).ToList();
-                                this.DrawRow(g, strs, ColsSetting, x, y + dataPage, _lineheight, _fontsize);
-                                dataPage += _lineheight;
+                                this.DrawRow(g, strs, ColsSetting, x, y + offsetY, _lineheight, _fontsize);
+                                offsetY += _lineheight;
                             }
-                            DrawPage(g, _xmlNode.SelectSingleNode("pagebottom"), x, y + dataPage, _width, page, pi.TotalPages);
+                            DrawPage(g, _xmlNode.SelectSingleNode("pagebottom"), x, y + offsetY, _width, page, pi.TotalPages);
                         }
                     }
 
@@ -448,8 +446,8 @@ namespace OrderShell.Print
                             // not have more values than there are configured columns.
                             for (int i = 0; i < strs.Count; i++)
                             {
-                                string Text = strs[i];
-                                var txtwidth = g.MeasureString(Text, font).Width;
+                                string text = strs[i];
+                                var txtwidth = g.MeasureString(text, font).Width;
                                 var colwidth = ColsSetting[i].Width;
                                 var align = ColsSetting[i].Align;
                                 float x;
@@ -471,7 +469,7 @@ namespace OrderShell.Print
                                 // Text is centred vertically in the row using the font's line
                                 // height.
                                 float y = locationY + (lineHeight - height) / 2;
-                                g.DrawString(Text, font, brush, x, y);
+                                g.DrawString(text, font, brush, x, y);
 
                                 // Each column draws its own left border. The top, bottom and right
                                 // edges are drawn once for the whole row after the loop.
@@ -481,19 +479,19 @@ namespace OrderShell.Print
                                 sumWidth += colwidth;
                             }
 
-                            var x1 = new Point(locationX, locationY);
-                            var y1 = new Point(locationX + sumWidth, locationY);
-                            g.DrawLine(pen, x1, y1);
+                            var point1 = new Point(locationX, locationY);
+                            var point2 = new Point(locationX + sumWidth, locationY);
+                            g.DrawLine(pen, point1, point2);
 
-                            var x2 = new Point(locationX, locationY + lineHeight);
-                            var y2 = new Point(locationX + sumWidth, locationY + lineHeight);
-                            g.DrawLine(pen, x2, y2);
+                            var point3 = new Point(locationX, locationY + lineHeight);
+                            var point4 = new Point(locationX + sumWidth, locationY + lineHeight);
+                            g.DrawLine(pen, point3, point4);
 
                             // The right border is moved in by the pen width so the closing line
                             // falls inside the row's total width instead of on its outer edge.
-                            var x3 = new Point(locationX + sumWidth - borderWidth, locationY);
-                            var y3 = new Point(locationX + sumWidth - borderWidth, locationY + lineHeight);
-                            g.DrawLine(pen, x3, y3);
+                            var point5 = new Point(locationX + sumWidth - borderWidth, locationY);
+                            var point6 = new Point(locationX + sumWidth - borderWidth, locationY + lineHeight);
+                            g.DrawLine(pen, point5, point6);
                         }
                     }
                 }
@@ -549,22 +547,22 @@ namespace OrderShell.Print
             /// </summary>
             private List<dynamic> GetWidths(string path)
             {
-                var futureUseLt = new List<dynamic>();
+                var columns = new List<dynamic>();
                 foreach (var col in _xmlNode.SelectNodes(path))
                 {
                     var strs = ((XmlNode)col).InnerText.Split(',');
                     var align = "left";
                     if (strs.Length == 2) align = strs[1];
-                    futureUseLt.Add(new { Width = strs[0], Align = align });
+                    columns.Add(new { Width = strs[0], Align = align });
                 }
-                var starCount = futureUseLt.Count(t => t.Width == "*");
-                var useWidth = futureUseLt.Where(t => t.Width != "*").Sum(t => Convert.ToInt32(t.Width));
+                var starCount = columns.Count(t => t.Width == "*");
+                var fixedWidth = columns.Where(t => t.Width != "*").Sum(t => Convert.ToInt32(t.Width));
                 var average = 0;
                 if (starCount > 0)
                 {
-                    average = (_width - useWidth) / starCount;
+                    average = (_width - fixedWidth) / starCount;
                 }
-                return futureUseLt.Select<dynamic, dynamic>(t => new
+                return columns.Select<dynamic, dynamic>(t => new
                 {
                     Width = t.Width == "*" ? average : Convert.ToInt32(t.Width),
                     Align = t.Align
@@ -573,9 +571,9 @@ namespace OrderShell.Print
 
             /// <summary>
             /// Works out how many pages the item rows need. Example with the stored values
-            /// _pagelinemin 18, _pagelinestart 14, _pagelinemax 29 and 50 rows: len2 = 36, v1 = 1,
-            /// v2 = 7, so there are 3 pages, with rows 0-13 on page 1, rows 14-42 on page 2 and
-            /// rows 43-49 on page 3. This property is recomputed on every access.
+            /// _pagelinemin 18, _pagelinestart 14, _pagelinemax 29 and 50 rows: restRows = 36,
+            /// fullPages = 1, remainder = 7, so there are 3 pages, with rows 0-13 on page 1, rows
+            /// 14-42 on page 2 and rows 43-49 on page 3. This property is recomputed on every access.
             /// </summary>
             public dynamic PageInfo
             {
@@ -596,13 +594,13 @@ namespace OrderShell.Print
                     // Rows left after the first page. They fill full middle pages of _pagelinemax
                     // rows each, and the rest goes on the last page. The +2 counts the first and
                     // last pages.
-                    var len2 = len - _pagelinestart;
-                    var v1 = len2 / _pagelinemax;
-                    var v2 = len2 % _pagelinemax;
+                    var restRows = len - _pagelinestart;
+                    var fullPages = restRows / _pagelinemax;
+                    var remainder = restRows % _pagelinemax;
                     return new
                     {
-                        TotalPages = v1 + 2,
-                        IsNeedBorrow = v2 == 0
+                        TotalPages = fullPages + 2,
+                        IsNeedBorrow = remainder == 0
                     };
                 }
             }

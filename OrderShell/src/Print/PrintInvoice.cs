@@ -115,28 +115,28 @@ namespace OrderShell.Print
                 {
                     // Rectangles are "x,y,width,height,penWidth". Lines further down are
                     // "x1,y1,x2,y2,penWidth". Positions are offsets from the render origin.
-                    var sper = node.InnerText.Split(new char[] { ',' });
+                    var values = node.InnerText.Split(new char[] { ',' });
                     using (Brush brush = new SolidBrush(InvoiceHelper.BrushColor))
-                    using (Pen pen = new Pen(brush, Convert.ToSingle(sper[4])))
+                    using (Pen pen = new Pen(brush, Convert.ToSingle(values[4])))
                     {
                         g.DrawRectangle(pen,
-                        locationX + Convert.ToSingle(sper[0]),
-                        locationY + Convert.ToSingle(sper[1]),
-                        Convert.ToSingle(sper[2]),
-                        Convert.ToSingle(sper[3]));
+                        locationX + Convert.ToSingle(values[0]),
+                        locationY + Convert.ToSingle(values[1]),
+                        Convert.ToSingle(values[2]),
+                        Convert.ToSingle(values[3]));
                     }
                 }
                 foreach (XmlNode node in _xmlNode.SelectNodes("lines/line"))
                 {
-                    var sper = node.InnerText.Split(new char[] { ',' });
+                    var values = node.InnerText.Split(new char[] { ',' });
                     using (Brush brush = new SolidBrush(InvoiceHelper.BrushColor))
-                    using (Pen pen = new Pen(brush, Convert.ToSingle(sper[4])))
+                    using (Pen pen = new Pen(brush, Convert.ToSingle(values[4])))
                     {
                         g.DrawLine(pen,
-                        locationX + Convert.ToSingle(sper[0]),
-                        locationY + Convert.ToSingle(sper[1]),
-                        locationX + Convert.ToSingle(sper[2]),
-                        locationY + Convert.ToSingle(sper[3]));
+                        locationX + Convert.ToSingle(values[0]),
+                        locationY + Convert.ToSingle(values[1]),
+                        locationX + Convert.ToSingle(values[2]),
+                        locationY + Convert.ToSingle(values[3]));
                     }
                 }
 
@@ -163,7 +163,7 @@ namespace OrderShell.Print
                 // When the data has a value for this field, it is split on '|' and each part fills
                 // a placeholder {0}, {1} and so on in the template text. With no value, the
                 // template text is printed as it stands.
-                var text = _data[name] == null ? value : string.Format(value, _data[name].ToString().Split('|').Cast<object>().ToArray());
+                var text = _data[name] == null ? value : string.Format(value, _data[name].ToString().Split('|'));
 
                 using (Font font = new Font(fontFamily == null ? InvoiceHelper.FontFamily : fontFamily, Convert.ToSingle(size), bold == null || bold == "false" ? FontStyle.Regular : FontStyle.Bold))
                 using (Brush brush = new SolidBrush(InvoiceHelper.BrushColor))
@@ -212,8 +212,7 @@ namespace OrderShell.Print
                 var value = tagNode.SelectSingleNode("text").InnerText;
                 var fontFamily = xmlNode.SelectSingleNode("fontFamily")?.InnerText;
 
-                // Unlike DrawNode, the split array is passed as one argument, so it fills the
-                // placeholders as separate values.
+                // As in DrawNode, each part of the split value fills one placeholder.
                 var text = _data[name] == null ? value : string.Format(value, _data[name].ToString().Split('|'));
 
                 using (var brush = new SolidBrush(InvoiceHelper.BrushColor))
@@ -366,17 +365,17 @@ namespace OrderShell.Print
 
                 if (pageNumber == 1)//第一页
                 {
-                    int threeLocationX = _marginLeft;
-                    int threeLocationY = _marginTop;
+                    int locationX = _marginLeft;
+                    int locationY = _marginTop;
 
-                    int offsetY = header.Render(g, threeLocationX, threeLocationY);
+                    int offsetY = header.Render(g, locationX, locationY);
 
                     // The table starts 4 units below the header height, and the footer sits 2
                     // units below the totals row.
-                    threeLocationY += offsetY + 4;
+                    locationY += offsetY + 4;
 
-                    DrawRow(g, _titles, TitlesSetting, threeLocationX, threeLocationY, _lineheight, _fontsize, true);
-                    threeLocationY += _lineheight;
+                    DrawRow(g, _titles, TitlesSetting, locationX, locationY, _lineheight, _fontsize, true);
+                    locationY += _lineheight;
 
                     if (TotalPages == 1) //只有一页肯定够打印明细和汇总
                     {
@@ -388,7 +387,7 @@ namespace OrderShell.Print
                             // data object, so that order must match the column order in the
                             // template.
                             var strs = _data[h].Select(t => (t as JProperty).Value.ToString()).ToList();
-                            DrawRow(g, strs, ColsSetting, threeLocationX, threeLocationY + y, _lineheight, _fontsize);
+                            DrawRow(g, strs, ColsSetting, locationX, locationY + y, _lineheight, _fontsize);
                             y += _lineheight;
                         }
                         // Pads a single page up to _pagelinemin rows so the totals row and footer
@@ -399,20 +398,20 @@ namespace OrderShell.Print
                         {
                             //空行补齐
                             var strs = Enumerable.Repeat<string>("", ColsSetting.Count).ToList();
-                            DrawRow(g, strs, ColsSetting, threeLocationX, threeLocationY + y, _lineheight, _fontsize);
+                            DrawRow(g, strs, ColsSetting, locationX, locationY + y, _lineheight, _fontsize);
                             y += _lineheight;
                         }
-                        DrawRow(g, _sum, SumSetting, threeLocationX, threeLocationY + y, _lineheight, _fontsize, true);
+                        DrawRow(g, _sum, SumSetting, locationX, locationY + y, _lineheight, _fontsize, true);
 
                         y += _lineheight;
 
-                        footer.Render(g, threeLocationX, threeLocationY + y + 2);
+                        footer.Render(g, locationX, locationY + y + 2);
                     }
                     else //明细超过了页码最小行数
                     {
                         //继续打印一页剩余明细
 
-                        var secondPageY = 0;
+                        var y = 0;
                         int i = _pagelinestart;
                         // With exactly two pages, page 1 is also the second-to-last page, so it
                         // gives up one row to the last page in the same way.
@@ -423,26 +422,26 @@ namespace OrderShell.Print
                         for (int j = 0; j < i; j++)
                         {
                             var strs = _data[j].Select(t => (t as JProperty).Value.ToString()).ToList();
-                            DrawRow(g, strs, ColsSetting, threeLocationX, threeLocationY + secondPageY, _lineheight, _fontsize);
-                            secondPageY += _lineheight;
+                            DrawRow(g, strs, ColsSetting, locationX, locationY + y, _lineheight, _fontsize);
+                            y += _lineheight;
                         }
-                        DrawPage(g, _xmlNode.SelectSingleNode("pagebottom"), threeLocationX, threeLocationY + secondPageY, _width, pageNumber, TotalPages);
+                        DrawPage(g, _xmlNode.SelectSingleNode("pagebottom"), locationX, locationY + y, _width, pageNumber, TotalPages);
                     }
                 }
                 else if (pageNumber == TotalPages) //最后一页
                 {
                     //从页面头部向下打印
-                    int twoLocationX = _marginLeft;
-                    int twoLocationY = _marginTop;
+                    int locationX = _marginLeft;
+                    int locationY = _marginTop;
 
                     // Only the last page prints the page label above the table. The other pages
                     // put it below their rows through pagebottom.
-                    DrawPage(g, _xmlNode.SelectSingleNode("pagetop"), twoLocationX, twoLocationY, _width, pageNumber, TotalPages);
+                    DrawPage(g, _xmlNode.SelectSingleNode("pagetop"), locationX, locationY, _width, pageNumber, TotalPages);
 
-                    twoLocationY += _top;
+                    locationY += _top;
 
-                    DrawRow(g, _titles, TitlesSetting, twoLocationX, twoLocationY, _lineheight, _fontsize, true);
-                    twoLocationY += _lineheight;
+                    DrawRow(g, _titles, TitlesSetting, locationX, locationY, _lineheight, _fontsize, true);
+                    locationY += _lineheight;
 
                     //这是最后一页 打印的起始下标
                     int firstIndex = _pagelinestart + (pageNumber - 2) * _pagelinemax;
@@ -455,7 +454,7 @@ namespace OrderShell.Print
                     for (int j = firstIndex; j < rowIndex; j++)
                     {
                         var strs = _data[j].Select(t => (t as JProperty).Value.ToString()).ToList();
-                        DrawRow(g, strs, ColsSetting, twoLocationX, twoLocationY + offsetY, _lineheight, _fontsize);
+                        DrawRow(g, strs, ColsSetting, locationX, locationY + offsetY, _lineheight, _fontsize);
                         offsetY += _lineheight;
                     }
                     // Empty rows pad the detail area up to _pagelineend. If the rows already
@@ -465,13 +464,13 @@ namespace OrderShell.Print
                     {
                         //补齐空行
                         var strs = Enumerable.Repeat<string>("", ColsSetting.Count).ToList();
-                        DrawRow(g, strs, ColsSetting, twoLocationX, twoLocationY + offsetY, _lineheight, _fontsize);
+                        DrawRow(g, strs, ColsSetting, locationX, locationY + offsetY, _lineheight, _fontsize);
                         offsetY += _lineheight;
                     }
-                    DrawRow(g, _sum, SumSetting, twoLocationX, twoLocationY + offsetY, _lineheight, _fontsize, true);
+                    DrawRow(g, _sum, SumSetting, locationX, locationY + offsetY, _lineheight, _fontsize, true);
                     offsetY += _lineheight;
 
-                    footer.Render(g, twoLocationX, twoLocationY + offsetY + 2);
+                    footer.Render(g, locationX, locationY + offsetY + 2);
                 }
                 else //第二页 和 倒数第二页 ，主要区别是明细行数不同
                 {
@@ -543,18 +542,18 @@ namespace OrderShell.Print
                     // cells than its settings have columns, or the indexing fails.
                     for (int i = 0; i < strs.Count; i++)
                     {
-                        var txtX = strs[i];
-                        var txtWidth = g.MeasureString(txtX, font).Width;
-                        var sWith = ColsSetting[i].Width;
+                        var text = strs[i];
+                        var txtWidth = g.MeasureString(text, font).Width;
+                        var colWidth = ColsSetting[i].Width;
 
                         float stringX;
                         if (ColsSetting[i].Align == "right")
                         {
-                            stringX = locationX + offsetX + sWith - paddingRight - txtWidth;
+                            stringX = locationX + offsetX + colWidth - paddingRight - txtWidth;
                         }
                         else if (ColsSetting[i].Align == "center")
                         {
-                            stringX = locationX + offsetX + (sWith - txtWidth) / 2;
+                            stringX = locationX + offsetX + (colWidth - txtWidth) / 2;
                         }
                         else
                         {
@@ -562,7 +561,7 @@ namespace OrderShell.Print
                         }
 
                         var stringY = locationY + (lineHeight - fontHeight) / 2;
-                        g.DrawString(txtX, font, brush, stringX, stringY);
+                        g.DrawString(text, font, brush, stringX, stringY);
 
                         //绘制单元格左边界
                         Point pr1 = new Point(locationX + offsetX, locationY);
@@ -669,11 +668,11 @@ namespace OrderShell.Print
 
             private List<dynamic> GetWidths(string path)
             {
-                List<dynamic> temp = new List<dynamic>();
+                List<dynamic> columns = new List<dynamic>();
 
-                var starNodes = _xmlNode.SelectNodes(path);
+                var nodes = _xmlNode.SelectNodes(path);
 
-                foreach (XmlNode node in starNodes)
+                foreach (XmlNode node in nodes)
                 {
                     var innerArr = node.InnerText.Split(new char[] { ',' });
                     var align = "left";
@@ -683,12 +682,12 @@ namespace OrderShell.Print
                     }
                     // A column is written as "width" or "width,align", where width is a number or
                     // "*". Align defaults to left.
-                    temp.Add(new { Width = innerArr[0], Align = align });
+                    columns.Add(new { Width = innerArr[0], Align = align });
                 }
                 // Width is still a string at this point, because "*" is only replaced after the
                 // fixed widths have been summed.
-                var starCount = temp.Count(t => t.Width == "*");
-                var startWidth = temp.Where(t => t.Width != "*").Sum(t => Convert.ToInt32(t.Width));
+                var starCount = columns.Count(t => t.Width == "*");
+                var fixedWidth = columns.Where(t => t.Width != "*").Sum(t => Convert.ToInt32(t.Width));
                 int average = 0;
                 if (starCount > 0)
                 {
@@ -696,9 +695,9 @@ namespace OrderShell.Print
                     // columns, using integer division. Example: _width 700, fixed columns 500, two
                     // "*" columns gives 100 each. Fixed columns wider than _width make the share
                     // negative.
-                    average = (_width - startWidth) / starCount;
+                    average = (_width - fixedWidth) / starCount;
                 };
-                var result = temp.Select(t => new { Width = t.Width == "*" ? average : Convert.ToInt32(t.Width), t.Align }).ToList();
+                var result = columns.Select(t => new { Width = t.Width == "*" ? average : Convert.ToInt32(t.Width), t.Align }).ToList();
 
                 // The anonymous items are returned as dynamic so DrawRow can read Width and Align
                 // from them.
