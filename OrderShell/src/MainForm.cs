@@ -64,7 +64,7 @@ namespace OrderShell
             browserSettings.FileAccessFromFileUrls = CefState.Disabled;
             browserSettings.UniversalAccessFromFileUrls = CefState.Disabled;
             _browser = new ChromiumWebBrowser("https://order.braravo.cn", null);
-            _browser.FrameLoadEnd += _browser_FrameLoadEnd; ;
+            _browser.FrameLoadEnd += _browser_FrameLoadEnd;
             _browser.BrowserSettings = browserSettings;
             _browser.LifeSpanHandler = new LifeSpanHandler();
             _browser.MenuHandler = new ContextMenuHandler();
@@ -120,7 +120,7 @@ namespace OrderShell
                 {
                     // Unsubscribing after the first good main-frame load means later navigations
                     // don't re-maximise, re-zoom or steal focus.
-                    this._browser.FrameLoadEnd -= _browser_FrameLoadEnd; ;
+                    this._browser.FrameLoadEnd -= _browser_FrameLoadEnd;
                     this.Invoke(new Action(() =>
                     {
                         WindowState = FormWindowState.Maximized;
@@ -129,7 +129,6 @@ namespace OrderShell
                         using (System.Drawing.Graphics graphics = System.Drawing.Graphics.FromHwnd(IntPtr.Zero))
                         {
                             float xDpi = graphics.DpiX;
-                            float yDpi = graphics.DpiY;
                             float zoomLevel = 1;
                             // Only these five exact DPI values map to a zoom. Any other value
                             // keeps 1 and no zoom is set. SetZoomLevel takes a level, not a scale:
