@@ -18,12 +18,12 @@ namespace Common
         public static bool SetAccess(string user, string folder)
         {
             //1、设置 NTFS 权限规则。
-            FileSystemRights Rights = FileSystemRights.FullControl;
+            FileSystemRights rights = FileSystemRights.FullControl;
             // This rule covers the folder itself only. The inheritable rule below covers its
             // contents.
-            FileSystemAccessRule AccessRule = new FileSystemAccessRule(
+            FileSystemAccessRule accessRule = new FileSystemAccessRule(
                user, //用户名
-               Rights, //NTFS权限
+               rights, //NTFS权限
                InheritanceFlags.None, //继承标记
                PropagationFlags.NoPropagateInherit, //传播继承标记
                AccessControlType.Allow); //允许访问
@@ -38,7 +38,7 @@ namespace Common
             // Set replaces this user's existing Allow rules on the folder with this one.
             security.ModifyAccessRule(
                AccessControlModification.Set,
-               AccessRule,
+               accessRule,
                out isModified);
 
             //如果操作失败则返回 false，否则继续。
@@ -51,15 +51,15 @@ namespace Common
             // InheritOnly with container and object inheritance applies to subfolders and files
             // but not the folder itself. Together with the first rule, this grants full control
             // over the whole tree.
-            AccessRule = new FileSystemAccessRule(user,
-                Rights,
+            accessRule = new FileSystemAccessRule(user,
+                rights,
                 inherits,
                 PropagationFlags.InheritOnly,
                 AccessControlType.Allow);
 
             security.ModifyAccessRule(
                 AccessControlModification.Add,
-                AccessRule,
+                accessRule,
                 out isModified);
 
 

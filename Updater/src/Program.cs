@@ -43,9 +43,9 @@ namespace Updater
             try
             {
                 using (var fs = new FileStream(Path.Combine(mainAppDirectory, Global.UPDATE_CONFIG_FILE), FileMode.Open, FileAccess.Read))
-                using (var sw = new StreamReader(fs))
+                using (var sr = new StreamReader(fs))
                 {
-                    updateConfig = JsonConvert.DeserializeObject<UpdateConfig>(sw.ReadToEnd());
+                    updateConfig = JsonConvert.DeserializeObject<UpdateConfig>(sr.ReadToEnd());
                 }
                 versionInfo = JsonConvert.DeserializeObject<VersionInfo>(HttpClientHelper.GetInstance().GetStringAsync(updateConfig.Server).Result);
                 if (Utility.ParseVersion(versionInfo.Version) <= Utility.ParseVersion(updateConfig.Version))

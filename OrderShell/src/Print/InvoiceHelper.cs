@@ -66,7 +66,7 @@ namespace OrderShell.Print
         /// Disposes each parameter and then the container; any exception during cleanup is
         /// swallowed so that it cannot mask the caller's result.
         /// </summary>
-        public static void DisposableEncoderParameters(EncoderParameters parameters)
+        public static void DisposeEncoderParameters(EncoderParameters parameters)
         {
             if (parameters == null)
                 return;
@@ -125,7 +125,7 @@ namespace OrderShell.Print
             finally
             {
                 memory?.Dispose();
-                DisposableEncoderParameters(parameters);
+                DisposeEncoderParameters(parameters);
             }
         }
     }
